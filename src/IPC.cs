@@ -1,0 +1,82 @@
+using System;
+using System.IO.Pipes;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using System.IO;
+using System.Diagnostics;
+using System.Windows;
+
+namespace PhotoViewer
+{ 
+    public class PipeCmdArgs:EventArgs
+    {
+        public string Cmd;
+        public PipeCmdArgs(string Cmd)
+        {
+            this.Cmd = Cmd;
+        }
+
+    }
+
+    class PipeServer
+    {
+        Thread pipeWorkingTrd;
+        public event EventHandler<PipeCmdArgs> OnCmdComing;
+        NamedPipeServerStream pipeServer;
+        public PipeServer()
+        {
+            pipeWorkingTrd = new Thread(PipeWorking);
+            // Background, so this endless listener never keeps the process alive at exit.
+            pipeWorkingTrd.IsBackground = true;
+        }
+
+        public void Start()
+        {
+            pipeWorkingTrd.Start();
+        }
+
+        private void PipeWorking()
+        {
+            for (;;)
+            {
+                try
+                {
+                    pipeServer = new NamedPipeServerStream("PhotoViewerCommunication", PipeDirection.InOut, 2, PipeTransmissionMode.Message);
+                    pipeServer.WaitForConnection();
+
+                    StreamReader sr = new StreamReader(pipeServer, Encoding.Unicode);
+
+                    char[] Buf = new char[4096];
+                    // Only one read is made, so text beyond 4096 characters is not delivered.
+                    int ReadCount = sr.Read(Buf, 0, 4096);
+                    // Replies with two bytes, a UTF-16 space, before closing the reader, which
+                    // also closes the pipe.
+                    pipeServer.Write(new byte[] { (byte)' ', 0 }, 0, 2);
+
+                    sr.Close();
+                    // Invoke blocks until handlers finish on the interface thread, so the next
+                    // connection waits.
+                    System.Windows.Application.Current.Dispatcher.Invoke(new MethodInvoker(() => {
+                        if (OnCmdComing != null)
+                        {
+                            OnCmdComing(this, 
+                                new PipeCmdArgs(new String(Buf, 0, ReadCount)));
+                        }
+                    }));
+
+                }
+                catch(Exception e)
+                {
+                    Trace.WriteLine(e.Message);
+                }
+                finally
+                {
+                    pipeServer.Close();
+                }
+
+            }
+
+        }
+    }
+}
