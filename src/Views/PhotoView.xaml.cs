@@ -46,9 +46,15 @@ namespace PhotoViewer.Views
             get { return Pvm.CurrentImagePath; }
         }
 
-        public double ImageWidth { get; private set; }
+        public double ImageWidth
+        {
+            get { return image.PixelWidth; }
+        }
 
-        public double ImageHeight { get; private set; }
+        public double ImageHeight
+        {
+            get { return image.PixelHeight; }
+        }
 
         public void ToPrev()
         {
@@ -116,8 +122,6 @@ namespace PhotoViewer.Views
 
         private void Image_DataLoaded(object sender, EventArgs e)
         {
-            ImageWidth = image.PixelWidth;
-            ImageHeight = image.PixelHeight;
             if (OnImageDataLoaded != null)
             {
                 OnImageDataLoaded(this, EventArgs.Empty);
