@@ -45,13 +45,17 @@ namespace PhotoViewer
                     pipeServer = new NamedPipeServerStream("PhotoViewerCommunication", PipeDirection.InOut, 2, PipeTransmissionMode.Message);
                     pipeServer.WaitForConnection();
 
-                    StreamReader sr = new StreamReader(pipeServer, Encoding.Unicode);
-
-                    char[] Buf = new char[4096];
-                    // Only one read is made, so text beyond 4096 characters is not delivered.
-                    int ReadCount = sr.Read(Buf, 0, 4096);
-                    // Replies with two bytes, a UTF-16 space, before closing the reader, which
-                    // also closes the pipe.
+                    MemoryStream Msg = new MemoryStream();
+                    byte[] Buf = new byte[4096];
+                    // Reads until the whole message is in, however long it is.
+                    do
+                    {
+                        Msg.Write(Buf, 0, pipeServer.Read(Buf, 0, Buf.Length));
+                    } while (!pipeServer.IsMessageComplete);
+                    Msg.Position = 0;
+                    StreamReader sr = new StreamReader(Msg, Encoding.Unicode);
+                    string Cmd = sr.ReadToEnd();
+                    // Replies with two bytes, a UTF-16 space; the pipe is closed below.
                     pipeServer.Write(new byte[] { (byte)' ', 0 }, 0, 2);
 
                     sr.Close();
@@ -61,7 +65,7 @@ namespace PhotoViewer
                         if (OnCmdComing != null)
                         {
                             OnCmdComing(this, 
-                                new PipeCmdArgs(new String(Buf, 0, ReadCount)));
+                                new PipeCmdArgs(Cmd));
                         }
                     }));
 

@@ -318,17 +318,24 @@ namespace PhotoViewer
             sfd.DefaultExt = suffix;
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                using (FileStream wfs = new FileStream(sfd.FileName, FileMode.Create))
+                try
                 {
-
-                    using (FileStream fs = new FileStream(photoView.Pvm.CurrentImagePath, FileMode.OpenOrCreate, FileAccess.Read))
+                    // The picture is read whole before the destination is opened, which may be the same file.
+                    byte[] buff;
+                    using (FileStream fs = new FileStream(photoView.Pvm.CurrentImagePath, FileMode.Open, FileAccess.Read))
                     {
                         long len = fs.Length;
-                        byte[] buff = new byte[len];
+                        buff = new byte[len];
                         fs.Read(buff, 0, (int)len);
-                        wfs.Write(buff, 0, (int)len);
                     }
-
+                    using (FileStream wfs = new FileStream(sfd.FileName, FileMode.Create))
+                    {
+                        wfs.Write(buff, 0, buff.Length);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show("图片保存失败：" + ex.Message, "另存为图片");
                 }
             }
         }
