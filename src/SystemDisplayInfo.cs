@@ -14,7 +14,7 @@ namespace PhotoViewer
         private const int LOGPIXELSY = 90;
 
         [DllImport("user32.dll")]
-        static extern IntPtr GetDC(IntPtr ptr);
+        static extern IntPtr GetDC(IntPtr hWnd);
 
         [DllImport("user32.dll")]
         public static extern IntPtr ReleaseDC(IntPtr hWnd, IntPtr hDc);
@@ -29,10 +29,10 @@ namespace PhotoViewer
         {
             get {
                 // Screen DC from a null window, released right after reading.
-                IntPtr ptr1 = GetDC(IntPtr.Zero);
-                int i2 = GetDeviceCaps(ptr1, LOGPIXELSX);
-                ReleaseDC(IntPtr.Zero, ptr1);
-                return i2;
+                IntPtr hdc = GetDC(IntPtr.Zero);
+                int dpi = GetDeviceCaps(hdc, LOGPIXELSX);
+                ReleaseDC(IntPtr.Zero, hdc);
+                return dpi;
             }
         }
 
@@ -40,10 +40,10 @@ namespace PhotoViewer
         {
             get
             {
-                IntPtr ptr1 = GetDC(IntPtr.Zero);
-                int i2 = GetDeviceCaps(ptr1, LOGPIXELSY);
-                ReleaseDC(IntPtr.Zero, ptr1);
-                return i2;
+                IntPtr hdc = GetDC(IntPtr.Zero);
+                int dpi = GetDeviceCaps(hdc, LOGPIXELSY);
+                ReleaseDC(IntPtr.Zero, hdc);
+                return dpi;
             }
         }
 
