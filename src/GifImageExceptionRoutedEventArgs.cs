@@ -15,7 +15,7 @@ namespace PhotoViewer
         /// </summary>
         public Exception ErrorException;
 
-        public GifImageExceptionRoutedEventArgs(RoutedEvent routedEvent, object obj)
-            : base(routedEvent, obj) { }
+        public GifImageExceptionRoutedEventArgs(RoutedEvent routedEvent, object source)
+            : base(routedEvent, source) { }
     }
 }
