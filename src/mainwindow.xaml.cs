@@ -178,15 +178,14 @@ namespace PhotoViewer
         }
         private Size GetWndInitSize(double ImageWidth, double ImageHeight)
         {
-			Size init;
-            init = new Size();
+            Size init = new Size();
             double WndMaxWidth = ImageWidth + this.ResizeHelper.TransparentBorderWidth * 2;
             double WndMaxHeight = ImageHeight + this.ResizeHelper.TransparentBorderWidth * 2;
             init.Width = Math.Min(WndMaxWidth, SystemDisplayInfo.WorkingAreaWidth * 0.9);
             init.Height = Math.Min(WndMaxHeight, SystemDisplayInfo.WorkingAreaHeight * 0.9);
             init.Width = Math.Max(init.Width, MinWidth);
             init.Height = Math.Max(init.Height, MinHeight);
-			return init;
+            return init;
         }
 
         private double GetMinZoom(double WndWidth, double WndHeight, double ImageWidth, double ImageHeight)
@@ -257,8 +256,7 @@ namespace PhotoViewer
                 ofd.Title = "打开图片";
                 if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    string[] files = (string[])ofd.FileNames.Clone();
-                    return files;
+                    return ofd.FileNames;
                 }
                 else return null;
             }
